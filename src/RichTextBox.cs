@@ -288,8 +288,9 @@ namespace Renberio.Windows.Forms
             int SelL = SelectionLength;
             k = 0;
             SearchLength = NeBulayim.Length;
-            while (Find(NeBulayim, k, SearchOption) > -1)
+            while ((k = Find(NeBulayim, k, SearchOption)) > -1)
             {
+                Select(k, SearchLength);
                 this.SelectionBackColor = Highlight;
                 // The next search starts at the end of the match, so the loop always advances, and
                 // overlapping matches are skipped: "aa" in "aaa" is found only at 0.
@@ -328,8 +329,9 @@ namespace Renberio.Windows.Forms
             int SelL = SelectionLength;
             h = 0;
             SearchLength = NeBulayim.Length;
-            while (Find(NeBulayim, h, SearchOption) > -1)
+            while ((h = Find(NeBulayim, h, SearchOption)) > -1)
             {
+                Select(h, SearchLength);
                 SelectionColor = KelimeRengi;
                 h = this.SelectionStart + SelectionLength;
             }
