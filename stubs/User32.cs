@@ -73,8 +73,9 @@ namespace User32Stub
 
         public static int GetScrollRange(IntPtr hWnd, int bar, IntPtr min, IntPtr max)
         {
-            Marshal.WriteInt32(min, Bar(hWnd, bar).Minimum);
-            Marshal.WriteInt32(max, Bar(hWnd, bar).Maximum);
+            ScrollBar scroll = Bar(hWnd, bar);
+            Marshal.WriteInt32(min, scroll.Minimum);
+            Marshal.WriteInt32(max, scroll.Maximum);
             return 1;
         }
     }
