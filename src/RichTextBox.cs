@@ -161,8 +161,6 @@ namespace Renberio.Windows.Forms
             get
             {
                 CharFormat2 cf = new CharFormat2();
-                System.IntPtr hWnd = Handle;
-                cf = new CharFormat2();
                 cf.dwMask = CFM_BACKCOLOR;
 
                 // cbSize must hold the real struct size, and dwMask must be set first, because
@@ -178,10 +176,6 @@ namespace Renberio.Windows.Forms
             set
             {
                 CharFormat2 cf = new CharFormat2();
-
-                System.IntPtr hWnd = Handle;
-
-                cf = new CharFormat2();
                 cf.crBackColor = ColorTranslator.ToOle(value);
                 cf.dwMask = CFM_BACKCOLOR;
 
@@ -199,7 +193,6 @@ namespace Renberio.Windows.Forms
         public void ClearBackColor(bool ClearAll=true)
         {
             CharFormat2 cf = new CharFormat2();
-            System.IntPtr hWnd = Handle;
 
            
             
@@ -225,7 +218,6 @@ namespace Renberio.Windows.Forms
                 this.SelectAll();
             }
 
-            cf = new CharFormat2();
             cf.crBackColor = -1;
             cf.dwMask = CFM_BACKCOLOR;
             // With CFE_AUTOBACKCOLOR set, the background follows the default colour rather than
