@@ -268,7 +268,7 @@ namespace Renberio.Windows.Forms
             LockWindowUpdate(Handle);
             this.SuspendLayout();
             
-            RichTextBoxFinds SearchOption = default(RichTextBoxFinds);
+            RichTextBoxFinds SearchOption = RichTextBoxFinds.None;
             int SearchLength; // Was lngL, length of search string
             int k;
             int SS;
@@ -297,7 +297,7 @@ namespace Renberio.Windows.Forms
             SendMessage(Handle, (int)EMFlags.EM_SETSCROLLPOS, 0, tP);
             this.ResumeLayout();
             
-            LockWindowUpdate((System.IntPtr) (0));
+            LockWindowUpdate(IntPtr.Zero);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace Renberio.Windows.Forms
             LockWindowUpdate(Handle);
             this.SuspendLayout();
             
-            RichTextBoxFinds SearchOption = default(RichTextBoxFinds);
+            RichTextBoxFinds SearchOption = RichTextBoxFinds.None;
             int SearchLength; // Was lngL, length of search string
             int h;
             int SS;
@@ -335,7 +335,7 @@ namespace Renberio.Windows.Forms
             SendMessage(Handle, (int)EMFlags.EM_SETSCROLLPOS, 0, tP);
             this.ResumeLayout();
             
-            LockWindowUpdate((System.IntPtr) (0));
+            LockWindowUpdate(IntPtr.Zero);
         }
 
         /// <summary>
