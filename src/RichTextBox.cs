@@ -202,16 +202,16 @@ namespace Renberio.Windows.Forms
             LockWindowUpdate(Handle);
             this.SuspendLayout();
 
-            int L, SS;
+            int SelL, HScrollPos;
             // Both scroll positions are saved before SelectAll, because changing the selection can
             // scroll the control.
-            int k = GetScrollBarPos(Handle, ScrollBarTypes.SB_VERT);
+            int VScrollPos = GetScrollBarPos(Handle, ScrollBarTypes.SB_VERT);
 
-            SS = GetScrollBarPos(Handle, ScrollBarTypes.SB_HORZ);
+            HScrollPos = GetScrollBarPos(Handle, ScrollBarTypes.SB_HORZ);
 
-            int SStart = this.SelectionStart;
+            int SelStart = this.SelectionStart;
             
-            L = SelectionLength;
+            SelL = SelectionLength;
             
             if (ClearAll)
             {
@@ -228,12 +228,12 @@ namespace Renberio.Windows.Forms
 
             // The caller's selection is restored before the scroll position, so the restored
             // scroll is not moved again by reselecting.
-            this.SelectionStart = SStart;
-            SelectionLength = L;
+            this.SelectionStart = SelStart;
+            SelectionLength = SelL;
 
             // this has to be used instead of the SetScrollPos, as the scroller abilities
             // of the Rich Text Control are limited to 65,536
-            POINT tP = new POINT(SS, k);
+            POINT tP = new POINT(HScrollPos, VScrollPos);
             SendMessage(Handle, (int)EMFlags.EM_SETSCROLLPOS, 0, tP);
             
             this.ResumeLayout();
@@ -269,12 +269,12 @@ namespace Renberio.Windows.Forms
             this.SuspendLayout();
             
             RichTextBoxFinds SearchOption = RichTextBoxFinds.None;
-            int SearchLength; // Was lngL, length of search string
+            int SearchLength;
             int k;
-            int SS;
-            int SS2 = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_VERT);
+            int HScrollPos;
+            int VScrollPos = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_VERT);
 
-            SS = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_HORZ);
+            HScrollPos = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_HORZ);
 
             int SelStart = this.SelectionStart;
             int SelL = SelectionLength;
@@ -293,7 +293,7 @@ namespace Renberio.Windows.Forms
             SelectionLength = SelL;
 
             // POINT takes the horizontal position as x and the vertical as y.
-            POINT tP = new POINT(SS, SS2);
+            POINT tP = new POINT(HScrollPos, VScrollPos);
             SendMessage(Handle, (int)EMFlags.EM_SETSCROLLPOS, 0, tP);
             this.ResumeLayout();
             
@@ -310,28 +310,28 @@ namespace Renberio.Windows.Forms
             this.SuspendLayout();
             
             RichTextBoxFinds SearchOption = RichTextBoxFinds.None;
-            int SearchLength; // Was lngL, length of search string
-            int h;
-            int SS;
-            int SS2 = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_VERT);
+            int SearchLength;
+            int k;
+            int HScrollPos;
+            int VScrollPos = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_VERT);
 
-            SS = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_HORZ);
+            HScrollPos = this.GetScrollBarPos(Handle, ScrollBarTypes.SB_HORZ);
 
             int SelStart = this.SelectionStart;
             int SelL = SelectionLength;
-            h = 0;
+            k = 0;
             SearchLength = NeBulayim.Length;
-            while ((h = Find(NeBulayim, h, SearchOption)) > -1)
+            while ((k = Find(NeBulayim, k, SearchOption)) > -1)
             {
-                Select(h, SearchLength);
+                Select(k, SearchLength);
                 SelectionColor = KelimeRengi;
-                h = this.SelectionStart + SelectionLength;
+                k = this.SelectionStart + SelectionLength;
             }
 
             this.SelectionStart = SelStart;
             SelectionLength = SelL;
 
-            POINT tP = new POINT(SS, SS2);
+            POINT tP = new POINT(HScrollPos, VScrollPos);
             SendMessage(Handle, (int)EMFlags.EM_SETSCROLLPOS, 0, tP);
             this.ResumeLayout();
             
