@@ -1,5 +1,4 @@
 using System;
-using Microsoft.VisualBasic;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.ComponentModel;
